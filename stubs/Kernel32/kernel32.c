@@ -88,25 +88,23 @@ int GetSystemCpuSetInformation(struct cpu_set_record *buffer, uint64_t length, u
 int GetLogicalProcessorInformation(struct processor_record *buffer, uint64_t *returned)
 {
     struct cpu cpus[MAX_CPUS];
-    int coreOf[MAX_CPUS], threads[MAX_CPUS] = { 0 }, cores = 0, n = read_cpus(cpus);
+    uint64_t masks[MAX_CPUS] = { 0 };
+    int first[MAX_CPUS], cores = 0, n = read_cpus(cpus);
     for (int i = 0; i < n; i++) {
         int c = 0;
-        while (c < cores && cpus[coreOf[c]].core != cpus[i].core)
+        while (c < cores && cpus[first[c]].core != cpus[i].core)
             c++;
         if (c == cores)
-            coreOf[cores++] = i;
-        threads[c]++;
+            first[cores++] = i;
+        masks[c] |= 1ULL << i;
     }
     if (!fits(buffer, *returned, (cores + 1) * sizeof *buffer, returned))
         return 0;
     memset(buffer, 0, (cores + 1) * sizeof *buffer);
-    for (int i = 0; i < n; i++) {
-        int c = 0;
-        while (cpus[coreOf[c]].core != cpus[i].core)
-            c++;
-        buffer[c].mask |= 1ULL << i;
-        buffer[c].flags = threads[c] > 1;
-        buffer[cores].mask |= 1ULL << i;
+    for (int c = 0; c < cores; c++) {
+        buffer[c].mask = masks[c];
+        buffer[c].flags = (masks[c] & (masks[c] - 1)) != 0; /* more than one logical processor */
+        buffer[cores].mask |= masks[c];
     }
     buffer[cores].relationship = 3; /* RelationProcessorPackage */
     return 1;
