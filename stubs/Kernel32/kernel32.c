@@ -6,8 +6,8 @@
 #define _GNU_SOURCE
 #include <dirent.h>
 #include <errno.h>
+#include <fcntl.h>
 #include <sched.h>
-#include <signal.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -110,25 +110,36 @@ int GetLogicalProcessorInformation(struct processor_record *buffer, uint64_t *re
     return 1;
 }
 
-/* The handle stands for the pid itself. */
+/* The handle is a descriptor on the process's /proc folder, open until CloseHandle. */
 void *OpenProcess(int access, int inherit, int pid)
 {
-    if (pid <= 0 || (kill(pid, 0) != 0 && errno != EPERM)) {
+    char path[32];
+    snprintf(path, sizeof path, "/proc/%d", pid);
+    int fd = pid > 0 ? open(path, O_RDONLY | O_DIRECTORY) : -1;
+    if (fd < 0) {
         errno = ERROR_INVALID_PARAMETER;
         return NULL;
     }
-    return (void *)(intptr_t)pid;
+    return (void *)(intptr_t)fd;
+}
+
+int CloseHandle(void *handle)
+{
+    if (handle == NULL || close((int)(intptr_t)handle) != 0) {
+        errno = ERROR_INVALID_HANDLE;
+        return 0;
+    }
+    return 1;
 }
 
 /* Pins every thread of the process to the mask's processors. */
 int SetProcessAffinityMask(void *handle, int64_t mask)
 {
-    char path[64];
     cpu_set_t set;
     struct dirent *task;
     int ok = 1;
-    snprintf(path, sizeof path, "/proc/%d/task", (int)(intptr_t)handle);
-    DIR *tasks = handle == NULL ? NULL : opendir(path);
+    int fd = handle == NULL ? -1 : openat((int)(intptr_t)handle, "task", O_RDONLY | O_DIRECTORY);
+    DIR *tasks = fd < 0 ? NULL : fdopendir(fd);
     if (tasks == NULL) {
         errno = ERROR_INVALID_HANDLE;
         return 0;

@@ -5,6 +5,9 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
 using Xunit;
 
 namespace GameBoosterLib.Tests
@@ -18,6 +21,9 @@ namespace GameBoosterLib.Tests
         private const string Hybrid = "0:1 0:1 2:1 2:1 4:0 5:0";
         private readonly string _stubCpus = Environment.GetEnvironmentVariable("STUB_CPUS");
         private readonly string _cacheKey = @"Software\" + CoreAffinityUtility.GetCPUName();
+
+        [DllImport("libc")]
+        private static extern int readlink(string path, byte[] buffer, int size);
 
         public CoreAffinityUtilityTests()
         {
@@ -87,6 +93,12 @@ namespace GameBoosterLib.Tests
                 {
                     Assert.True(utility.SetCoreAffinity_ByProcessObj(sleep, 1));
                     Assert.Contains("Cpus_allowed_list:\t0\n", File.ReadAllText($"/proc/{sleep.Id}/status"));
+                    // The stand-in's process handle is a descriptor on /proc/<pid>; it must be closed.
+                    Assert.DoesNotContain("/proc/" + sleep.Id, Directory.GetFileSystemEntries("/proc/self/fd").Select(fd =>
+                    {
+                        var target = new byte[256];
+                        return Encoding.UTF8.GetString(target, 0, Math.Max(0, readlink(fd, target, target.Length)));
+                    }));
                     // Holds processor 1, which the process would get if the mask were not refused.
                     Assert.False(utility.SetCoreAffinity_ByProcessObj(sleep, (utility._defaultActiveCoreMask + 1) | 2));
                     Assert.Contains("Cpus_allowed_list:\t0\n", File.ReadAllText($"/proc/{sleep.Id}/status"));

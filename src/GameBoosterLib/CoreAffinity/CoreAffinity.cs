@@ -40,6 +40,9 @@ namespace GameBoosterLib.CoreAffinity
 
 
         [DllImport("kernel32.dll", SetLastError = true)]
+        public static extern bool CloseHandle(IntPtr hObject);
+
+        [DllImport("kernel32.dll", SetLastError = true)]
         public static extern bool GetProcessAffinityMask(
             IntPtr hProcess,
             ref long processAffinityMask,
@@ -227,10 +230,11 @@ namespace GameBoosterLib.CoreAffinity
             try
             {
                 processname = process.ProcessName;
-                // The handle returned by OpenProcess is passed straight in and never closed here.
                 // If OpenProcess fails, SetProcessAffinityMask receives a zero handle and returns
                 // false.
-                result = SetProcessAffinityMask(OpenProcess(this.PROCESS_ALL_ACCESS, false, process.Id), activeCores);
+                IntPtr processHandle = OpenProcess(this.PROCESS_ALL_ACCESS, false, process.Id);
+                result = SetProcessAffinityMask(processHandle, activeCores);
+                CloseHandle(processHandle);
                 if (!result)
                 {
                     OMENEventSource.Log.Info(string.Format("GetCoreAffinity_ByProcessObj : 1.1 false with process name {0} {1}", processname, process.Id));
