@@ -129,10 +129,10 @@ namespace GameBoosterLib.CoreAffinity
         {
             long num = 0;
             // Each step adds 2^i, so the result is 2^activeCores - 1. For example, 3 gives
-            // 1+2+4=7. Counts above 63 do not fit in a long.
+            // 1+2+4=7. A count of 64 sets every bit, which as a long is -1.
             for (double i = 0; i < activeCores; i++)
             {
-                num += Convert.ToInt64(Math.Pow(2, i));
+                num += 1L << (int)i;
             }
             // Zero happens only when activeCores <= 0. The result is then the current default
             // mask.
@@ -213,9 +213,9 @@ namespace GameBoosterLib.CoreAffinity
         /// <returns>true if success, false otherwise</returns>
         public bool SetCoreAffinity_ByProcessObj(Process process, long activeCores)
         {
-            // Rejects a mask numerically greater than the default mask. A smaller value can still
-            // contain bits outside the default mask.
-            if (activeCores > _defaultActiveCoreMask)
+            // Rejects a mask that, read as unsigned, is greater than the default mask. A smaller
+            // value can still contain bits outside the default mask.
+            if ((ulong)activeCores > (ulong)_defaultActiveCoreMask)
             {
                 return false;
             }
@@ -291,10 +291,9 @@ namespace GameBoosterLib.CoreAffinity
                     }
                     IntPtr pSystemCpuInfoList = Marshal.AllocHGlobal((int)returnLength);
                     UInt64 actualLength;
-                    // If this second call fails, the buffer allocated above is returned from
-                    // without being freed.
                     if (!GetSystemCpuSetInformation(pSystemCpuInfoList, returnLength, out actualLength, procHandle, 0))
                     {
+                        Marshal.FreeHGlobal(pSystemCpuInfoList);
                         OMENEventSource.Log.Error("\t\tError : Fail to call Win32 API GetSystemCpuSetInformation to get CPU Set Info");
                         cpuInfo = null;
                         return;
@@ -321,6 +320,7 @@ namespace GameBoosterLib.CoreAffinity
                     rk = Registry.LocalMachine.CreateSubKey(regPath);
                     rk.SetValue("CpuInfo", serializeString);
                 }
+                rk.Close();
           
             } else
             {
@@ -358,6 +358,7 @@ namespace GameBoosterLib.CoreAffinity
                 IntPtr pLogicalInfoTemp = Marshal.AllocHGlobal((int)returnLength);
                 if (!GetLogicalProcessorInformation(pLogicalInfoTemp, out returnLength))
                 {
+                    Marshal.FreeHGlobal(pLogicalInfoTemp);
                     OMENEventSource.Log.Error("\t\tError : Fail to call Win32 API GetLogicalProcessorInformation to get Logical ProcessorInfo");
                     coreInfo = null;
                     return;
