@@ -412,13 +412,12 @@ namespace GameBoosterLib.CoreAffinity
                         List<SYSTEM_CPU_SET_INFORMATION> setInfo = new List<SYSTEM_CPU_SET_INFORMATION>();
                         foreach (SYSTEM_CPU_SET_INFORMATION cpu_set in cpuInfo)
                         {
-                            SYSTEM_CPU_SET_INFORMATION info = cpu_set;
                             // Pairs logical processors two per core by halving CoreIndex. For
                             // example, CoreIndex 4 and 5 go to core 2. This assumes two threads
                             // per core.
-                            if (info.Set.CoreIndex / 2 == i) // Working for non-hybrid cpu only, 
+                            if (cpu_set.Set.CoreIndex / 2 == i) // Working for non-hybrid cpu only, 
                             {
-                                setInfo.Add(info);
+                                setInfo.Add(cpu_set);
                             }
                         }
                         // Fills the static TheCpuDict rather than the cpuDict parameter. The two
@@ -437,10 +436,9 @@ namespace GameBoosterLib.CoreAffinity
                         List<SYSTEM_CPU_SET_INFORMATION> setInfo = new List<SYSTEM_CPU_SET_INFORMATION>();
                         foreach (SYSTEM_CPU_SET_INFORMATION cpu_set in pCore)
                         {
-                            SYSTEM_CPU_SET_INFORMATION info = cpu_set;
-                            if (info.Set.CoreIndex / 2 == i) 
+                            if (cpu_set.Set.CoreIndex / 2 == i) 
                             {
-                                setInfo.Add(info);
+                                setInfo.Add(cpu_set);
                             }
                         }
                         TheCpuDict.Add(TheCoreInfo[i], setInfo);
