@@ -449,13 +449,13 @@ namespace GameBoosterLib.CoreAffinity
                                     .Where(logicalCore => logicalCore.IsECore);
                     // E cores take the last CoreInfo slots: with 16 cores and 8 E cores, slots 8
                     // through 15. Each E core is assumed to be one logical processor.
-                    int test = TheCoreInfo.CoreCount - eCore.Count();
+                    int eCoreIndex = TheCoreInfo.CoreCount - eCore.Count();
                     foreach (SYSTEM_CPU_SET_INFORMATION cpu_set in eCore)
                     {
                         List<SYSTEM_CPU_SET_INFORMATION> setInfo = new List<SYSTEM_CPU_SET_INFORMATION>();
                         setInfo.Add(cpu_set);
-                        TheCpuDict.Add(TheCoreInfo[test], setInfo);
-                        test++;
+                        TheCpuDict.Add(TheCoreInfo[eCoreIndex], setInfo);
+                        eCoreIndex++;
                     }
                 }
             }
