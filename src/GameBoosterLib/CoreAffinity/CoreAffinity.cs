@@ -130,9 +130,9 @@ namespace GameBoosterLib.CoreAffinity
             long num = 0;
             // Each step adds 2^i, so the result is 2^activeCores - 1. For example, 3 gives
             // 1+2+4=7. A count of 64 sets every bit, which as a long is -1.
-            for (double i = 0; i < activeCores; i++)
+            for (int i = 0; i < activeCores; i++)
             {
-                num += 1L << (int)i;
+                num += 1L << i;
             }
             // Zero happens only when activeCores <= 0. The result is then the current default
             // mask.
