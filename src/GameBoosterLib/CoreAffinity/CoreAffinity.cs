@@ -123,7 +123,7 @@ namespace GameBoosterLib.CoreAffinity
         /// A utility method that gets the desired affinity for processes, by counting the number of activeCores 
         /// EXAMPLE: if you want a process that should use 3cores at most, the method would return a "MASK" with 3 of those bits set(e.g 1+2+4=7)
         /// </summary>
-        /// <param name="activeCores">The number of _cpuCount</param>
+        /// <param name="activeCores">The number of cores</param>
         /// <returns>Affinity for that number of cores,e.g 7</returns>
         public long GetActiveNumSum(int activeCores)
         {
@@ -209,7 +209,7 @@ namespace GameBoosterLib.CoreAffinity
         /// Set CPU affinity with a given core count for a Process Instance.
         /// </summary>
         /// <param name="process">The Process Instance</param>
-        /// <param name="activeCores">The number of _cpuCount to use by the process</param>
+        /// <param name="activeCores">The affinity mask of the cores for the process to use</param>
         /// <returns>true if success, false otherwise</returns>
         public bool SetCoreAffinity_ByProcessObj(Process process, long activeCores)
         {
