@@ -36,9 +36,6 @@ namespace GameBoosterLib.SystemOptimze
         /// CoreAffinity 設定
         /// </summary>
         CoreAffinity,
-        /// <summary>
-        /// No description is given for this member.
-        /// </summary>
         GPUPriorityMaxine
     }
 }
